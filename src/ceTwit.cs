@@ -402,7 +402,7 @@ namespace ceTwit_sp
                         while (timelineXml.Read())
                         {
                             XmlNodeType nType = timelineXml.NodeType;
-                            if (nType == XmlNodeType.Element)
+                            if (nType == XmlNodeType.Element || nType == XmlNodeType.EndElement && (timelineXml.Name == "status" || timelineXml.Name == "direct_message"))
                             {
                                 switch (timelineXml.Name)
                                 {
