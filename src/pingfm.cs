@@ -132,10 +132,11 @@ public class pingfm : Form
             return;
         }
 
-        // Success and Cancel both clear the label and dUser and show the main screen before
+        // Success and Cancel both clear the label, dUser and threadLock and show the main screen before
         // closing this form.
         statusLabel.Text = "";
         ceTwit.dUser = "";
+        ceTwit.threadLock = false;
         ceTwit.staticVar.Show();
         this.Close();
     }
@@ -144,6 +145,7 @@ public class pingfm : Form
     {
 		statusLabel.Text = "";
 		ceTwit.dUser = "";
+		ceTwit.threadLock = false;
         ceTwit.staticVar.Show();
 		this.Close();
     }
