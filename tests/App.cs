@@ -70,6 +70,9 @@ public static class App
     public static T Field<T>(object target, string name) =>
         (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
 
+    public static void SetField(object target, string name, object value) =>
+        target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
     public static T Open<T>() where T : Form => Run(() => Application.OpenForms.OfType<T>().LastOrDefault());
 
     public static string[] Items() => Run(() => ceTwit.tweetText.Take(Main.timeline2.Items.Count).ToArray());

@@ -92,7 +92,7 @@ static class Program
         while (true)
         {
             TcpClient client = listener.AcceptTcpClient();
-            Task.Run(() => Serve(client));
+            new Thread(() => Serve(client)) { IsBackground = true }.Start();
         }
     }
 
@@ -103,40 +103,39 @@ static class Program
             try
             {
                 Stream stream = client.GetStream();
-                Request req = ReadRequest(stream);
-                if (req == null)
-                    return;
-                if (req.Method == "CONNECT")
+                string tunnel = null;
+                Request req;
+                while ((req = ReadRequest(stream)) != null)
                 {
-                    string host = req.Path.Split(':')[0];
-                    Write(stream, "HTTP/1.1 200 Connection established\r\n\r\n");
-                    var tls = new SslStream(stream);
-                    tls.AuthenticateAsServer(CertFor(host), false, false);
-                    stream = tls;
-                    req = ReadRequest(stream);
-                    if (req == null)
-                        return;
-                    req.Path = "https://" + host + req.Path;
+                    if (req.Method == "CONNECT")
+                    {
+                        tunnel = req.Path.Split(':')[0];
+                        Write(stream, "HTTP/1.1 200 Connection established\r\n\r\n");
+                        var tls = new SslStream(stream);
+                        tls.AuthenticateAsServer(CertFor(tunnel), false, false);
+                        stream = tls;
+                        continue;
+                    }
+                    var uri = new Uri(tunnel != null ? "https://" + tunnel + req.Path : req.Path);
+                    req.Scheme = uri.Scheme;
+                    req.Host = uri.Host;
+                    req.Path = uri.AbsolutePath;
+                    req.Query = uri.Query;
+                    ReadBody(stream, req);
+                    Response res;
+                    lock (gate)
+                    {
+                        res = Handle(req);
+                    }
+                    var head = new StringBuilder();
+                    head.Append("HTTP/1.1 " + res.Code + " " + (res.Code == 200 ? "OK" : ((HttpStatusCode)res.Code).ToString()) + "\r\n");
+                    if (res.Challenge)
+                        head.Append("WWW-Authenticate: Basic realm=\"Twitter API\"\r\n");
+                    head.Append("Content-Type: " + res.Type + "\r\nContent-Length: " + res.Body.Length + "\r\n\r\n");
+                    Write(stream, head.ToString());
+                    stream.Write(res.Body);
+                    stream.Flush();
                 }
-                var uri = new Uri(req.Path);
-                req.Scheme = uri.Scheme;
-                req.Host = uri.Host;
-                req.Path = uri.AbsolutePath;
-                req.Query = uri.Query;
-                ReadBody(stream, req);
-                Response res;
-                lock (gate)
-                {
-                    res = Handle(req);
-                }
-                var head = new StringBuilder();
-                head.Append("HTTP/1.1 " + res.Code + " " + (res.Code == 200 ? "OK" : ((HttpStatusCode)res.Code).ToString()) + "\r\n");
-                if (res.Challenge)
-                    head.Append("WWW-Authenticate: Basic realm=\"Twitter API\"\r\n");
-                head.Append("Content-Type: " + res.Type + "\r\nContent-Length: " + res.Body.Length + "\r\nConnection: close\r\n\r\n");
-                Write(stream, head.ToString());
-                stream.Write(res.Body);
-                stream.Flush();
             }
             catch (Exception ex)
             {
