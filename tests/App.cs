@@ -73,7 +73,7 @@ public static class App
     public static void SetField(object target, string name, object value) =>
         target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
-    public static T Open<T>() where T : Form => Run(() => Application.OpenForms.OfType<T>().LastOrDefault());
+    public static T Open<T>() where T : Form => Run(() => Application.OpenForms.OfType<T>().LastOrDefault(f => !f.IsDisposed));
 
     public static string[] Items() => Run(() => ceTwit.tweetText.Take(Main.timeline2.Items.Count).ToArray());
 
@@ -87,7 +87,7 @@ public static class App
 
     public static void Refresh() => Click(Main, "menuItem2_Click");
 
-    public static void SaveAccount(string user, string password, string itemheight, string refresh)
+    public static Account SaveAccount(string user, string password, string itemheight, string refresh)
     {
         Click(Main, "menuItem3_Click");
         Account account = Open<Account>();
@@ -102,6 +102,7 @@ public static class App
             Field<TextBox>(account, "refreshTime").Text = refresh;
         });
         Click(account, "menuItem1_Click");
+        return account;
     }
 
     // What the stand-in holds, asked directly as the given user.

@@ -25,8 +25,8 @@ public class PostingTests
     [Fact]
     public void AccountSavesEverySettingAndTheMainFormReadsThemBack()
     {
-        App.SaveAccount("alice", "alicepw", "70", "5");
-        Assert.Null(App.Open<Account>());
+        Account form = App.SaveAccount("alice", "alicepw", "70", "5");
+        Assert.True(App.Run(() => form.IsDisposed));
         using (RegistryKey key = Registry.CurrentUser.OpenSubKey("ceTwit\\Settings"))
         {
             Assert.Equal(70, (int)key.GetValue("itemheight"));
