@@ -23,6 +23,7 @@ dotnet stubs/services/bin/Services.dll "$port" stubs/services/data.json "$HOME/c
 services=$!
 trap 'kill $services 2>/dev/null || true' EXIT
 for _ in $(seq 100); do [ -s "$HOME/ca.pem" ] && break; sleep 0.1; done
+rm -rf "$HOME/.config/.mono"
 cert-sync --quiet --user "$HOME/ca.pem"
 cp stubs/browser/bin/browser.exe "$HOME/browser.exe"
 csharp -e "Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@\"http\\shell\\open\\command\").SetValue(\"\", \"$HOME/browser.exe\");" > /dev/null

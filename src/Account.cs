@@ -176,6 +176,11 @@ public class Account : Form
         ceTwit.soundpath = soundpath.Text;
         ceTwit.autoRefreshStart = autoRefreshStart.Checked;
         ceTwit.staticVar.timeline2.ItemHeight = height;
+        if (ceTwit.dt.Rows.Count == 0)
+        {
+            // The list holds only the "configure an account" prompt, which has no row to draw.
+            ceTwit.staticVar.timeline2.Items.Clear();
+        }
         menuItem2_Click(sender, e);
     }
 

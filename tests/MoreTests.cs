@@ -1,0 +1,130 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ceTwit_sp;
+using OpenNETCF_Test.WindowsCE;
+using Xunit;
+
+public class ZoomBrowserAndRefreshTests
+{
+    static ceTwit Main => App.Main;
+
+    public ZoomBrowserAndRefreshTests() => App.Start();
+
+    static Zoom OpenZoom(string row)
+    {
+        App.Refresh();
+        App.Select(row);
+        App.Key(Main, "ceTwit_KeyDown", Keys.Return);
+        return App.Open<Zoom>();
+    }
+
+    [Fact]
+    public void ZoomShowsTheSelectedRowAndMovesWithUpAndDown()
+    {
+        int index = App.Select("bob: Meet at six?");
+        Zoom zoom = OpenZoom("bob: Meet at six?");
+        Func<string> name = () => App.Run(() => App.Field<Label>(zoom, "screenNameText").Text);
+        Assert.Equal("bob", name());
+        Assert.StartsWith(" Meet at six?", App.Run(() => zoom.tweet.Text));
+        Assert.NotNull(App.Run(() => zoom.pictureBox1.Image));
+        App.Key(zoom, "Zoom_KeyDown", Keys.Down);
+        Assert.Equal(App.Items()[index + 1].Split(':')[0], name());
+        Assert.Equal(index + 1, App.Run(() => App.Field<VScrollBar>(zoom, "vScrollBar1").Value));
+        App.Key(zoom, "Zoom_KeyDown", Keys.Up);
+        Assert.Equal("bob", name());
+        App.Key(zoom, "Zoom_KeyDown", Keys.Return);
+        Assert.True(App.Run(() => zoom.IsDisposed));
+        Assert.False(ceTwit.threadLock);
+    }
+
+    [Fact]
+    public void ZoomShowsTheTwitpicThumbnail()
+    {
+        string picture = Path.Combine(App.Home, "thumb.png");
+        using (var bitmap = new Bitmap(40, 30))
+            bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
+        App.Click(Main, "menuItem28_Click");
+        twitPic form = App.Open<twitPic>();
+        App.Run(() => App.SetField(form, "picPath", picture));
+        App.Run(() => form.statusText.Text = "thumb check");
+        App.Click(form, "menuItem1_Click");
+
+        Zoom zoom = OpenZoom("alice: thumb check http://twitpic.com/");
+        App.Click(zoom, "menuItem3_Click");
+        Image thumb = App.Run(() => App.Field<PictureBox>(zoom, "twitPicBox1").Image);
+        Assert.Equal(new Size(40, 30), thumb.Size);
+        App.Click(zoom, "menuItem1_Click");
+    }
+
+    [Fact]
+    public void ZoomShowsTheRepliedToStatusOverHttps()
+    {
+        Zoom zoom = OpenZoom("bob: @alice how is it?");
+        App.Click(zoom, "menuItem4_Click_1");
+        Assert.Equal("alice: Trying out a new phone client", App.Run(() => App.Field<Label>(zoom, "replyStatus").Text));
+        Assert.Contains("GET https://twitter.com/statuses/show/2.xml user=alice", App.ServiceLog());
+        App.Click(zoom, "menuItem1_Click");
+    }
+
+    [Fact]
+    public void PingFmPostReachesTheServiceWithTheSavedKey()
+    {
+        App.Click(Main, "menuItem13_Click");
+        pingfm form = App.Open<pingfm>();
+        App.Run(() => form.statusText.Text = "pinging along");
+        App.Click(form, "menuItem1_Click");
+        Assert.True(App.Run(() => form.IsDisposed));
+        Assert.False(ceTwit.threadLock);
+        Assert.Contains("POST https://api.ping.fm/v1/user.post api_key=YOUR_PINGFM_API_KEY user_app_key=alice-ping-key post_method=default body=pinging along", App.ServiceLog());
+    }
+
+    [Fact]
+    public void BrowserOpensLinksProfilesAndTheAboutPage()
+    {
+        string log = Environment.GetEnvironmentVariable("BROWSER_LOG");
+        File.Delete(log);
+        App.Refresh();
+        App.Select("bob: @alice how is it?");
+        App.Click(Main, "menuItem10_Click");
+        App.Click(Main, "menuItem23_Click");
+        App.Click(Main, "menuItem9_Click");
+        App.Click(Main, "menuItem27_Click");
+        App.WaitFor(() => File.Exists(log) && File.ReadAllLines(log).Length == 4);
+        Assert.Equal(new[]
+        {
+            "open http://www.twitter.com/bob",
+            "open http://www.skweezer.com/s.aspx?q=http://example.com/notes",
+            "open http://example.com/notes",
+            "open http://www.appvendor.example/about.php?ver=" + ceTwit.version,
+        }, File.ReadAllLines(log).OrderBy(l => l.Contains("appvendor")).ToArray());
+    }
+
+    [Fact]
+    public void AutoRefreshFetchesNewTweetsAndLightsTheLed()
+    {
+        ceTwit.vibrate = true;
+        LargeIntervalTimer timer = App.Field<LargeIntervalTimer>(Main, "lit");
+        try
+        {
+            App.Click(Main, "menuItem17_Click");
+            Assert.True(timer.Enabled);
+            Assert.Equal(TimeSpan.FromMinutes(3), timer.Interval);
+            App.Service("carol", "http://twitter.com/statuses/update.xml", "status=%40alice+while+you+wait");
+            App.Out.GetStringBuilder().Clear();
+            timer.FirstEventTime = DateTime.Now;
+            timer.Interval = TimeSpan.FromSeconds(30);
+            timer.Enabled = true;
+            App.WaitFor(() => App.Items().Any(t => t.StartsWith("carol: @alice while you wait")));
+            App.WaitFor(() => App.Out.ToString().Contains("LED 1: On\n") && App.Out.ToString().Contains("LED 1: Off\n"), 5);
+        }
+        finally
+        {
+            App.Click(Main, "menuItem17_Click");
+            ceTwit.vibrate = false;
+        }
+        Assert.False(timer.Enabled);
+    }
+}
