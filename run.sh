@@ -8,7 +8,6 @@ mode=${1:-run}
 here=$PWD
 build() { dotnet build -nologo -v q "$@" | grep -E "error|rror\(s\)" || true; }
 build stubs/services/Services.csproj
-build stubs/browser/browser.csproj
 if [ "$mode" = test ]; then build tests/ceTwit.Tests.csproj; else build src/ceTwit.csproj; fi
 
 # A HOME of the run's own: Mono keeps HKCU and its trust store there; HKCR goes to MONO_REGISTRY_PATH.
@@ -25,9 +24,12 @@ trap 'kill $services 2>/dev/null || true' EXIT
 for _ in $(seq 100); do [ -s "$HOME/ca.pem" ] && break; sleep 0.1; done
 rm -rf "$HOME/.config/.mono"
 cert-sync --quiet --user "$HOME/ca.pem"
-cp stubs/browser/bin/browser.exe "$HOME/browser.exe"
+# The phone's browser and its shell's way of opening a URL (stubs/browser).
+install -m 755 stubs/browser/browser.sh "$HOME/browser.exe"
+gcc -shared -fPIC -o "$HOME/libshell.so" stubs/browser/shell.c -ldl
 csharp -e "Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@\"http\\shell\\open\\command\").SetValue(\"\", \"$HOME/browser.exe\");" > /dev/null
 export http_proxy=http://127.0.0.1:$port BROWSER_LOG=$HOME/browser.log COREDLL_LOG=$HOME/coredll.log
+export CETWIT_BROWSER=$HOME/browser.exe LD_PRELOAD=$HOME/libshell.so
 echo "stand-in log: $HOME/services.log; browser: $BROWSER_LOG; coredll: $COREDLL_LOG"
 
 x() { if [ -n "${DISPLAY:-}" ]; then "$@"; else xvfb-run -a -s "-screen 0 800x600x24" "$@"; fi; }
