@@ -128,3 +128,36 @@ public class ZoomBrowserAndRefreshTests
         Assert.False(timer.Enabled);
     }
 }
+
+public class ExitTests
+{
+    // Exit ends the program's message loop, so it runs in an application domain of its own.
+    public class Runner : MarshalByRefObject
+    {
+        public bool StartAndExit()
+        {
+            ceTwit main = null;
+            var ready = new System.Threading.ManualResetEvent(false);
+            var ui = new System.Threading.Thread(() =>
+            {
+                main = new ceTwit();
+                main.Load += delegate { ready.Set(); };
+                Application.Run(main);
+            });
+            ui.Start();
+            ready.WaitOne();
+            main.Invoke((Action)(() => typeof(ceTwit).GetMethod("menuItem4_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(main, new object[] { null, EventArgs.Empty })));
+            return ui.Join(10000);
+        }
+    }
+
+    [Fact]
+    public void ExitEndsTheProgram()
+    {
+        App.Start();
+        AppDomain domain = AppDomain.CreateDomain("exit", null, AppDomain.CurrentDomain.SetupInformation);
+        var runner = (Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+        Assert.True(runner.StartAndExit());
+        Assert.NotEmpty(App.Items());
+    }
+}
