@@ -76,6 +76,20 @@ public class Account : Form
         // 
         // the settings, one row each
         // 
+        this.username.Name = "Username";
+        this.password.Name = "Password";
+        this.password.PasswordChar = '*';
+        this.itemheight.Name = "itemheight";
+        this.cacheDir.Name = "cacheDir";
+        this.PingFMkey.Name = "PingFMkey";
+        this.Avatars.Name = "Avatars";
+        this.Avatars.Text = "Avatars";
+        this.refreshTime.Name = "refreshTime";
+        this.vibrate.Name = "vibrate";
+        this.vibrate.Text = "vibrate";
+        this.soundpath.Name = "soundpath";
+        this.autoRefreshStart.Name = "autoRefreshStart";
+        this.autoRefreshStart.Text = "autoRefreshStart";
         int top = 20;
         foreach (Control field in new Control[] { this.username, this.password, this.itemheight, this.cacheDir,
             this.PingFMkey, this.Avatars, this.refreshTime, this.vibrate, this.soundpath, this.autoRefreshStart })
@@ -95,20 +109,6 @@ public class Account : Form
             this.Controls.Add(field);
             top += 26;
         }
-        this.username.Name = "Username";
-        this.password.Name = "Password";
-        this.password.PasswordChar = '*';
-        this.itemheight.Name = "itemheight";
-        this.cacheDir.Name = "cacheDir";
-        this.PingFMkey.Name = "PingFMkey";
-        this.Avatars.Name = "Avatars";
-        this.Avatars.Text = "Avatars";
-        this.refreshTime.Name = "refreshTime";
-        this.vibrate.Name = "vibrate";
-        this.vibrate.Text = "vibrate";
-        this.soundpath.Name = "soundpath";
-        this.autoRefreshStart.Name = "autoRefreshStart";
-        this.autoRefreshStart.Text = "autoRefreshStart";
         // 
         // Account
         // 
