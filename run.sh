@@ -6,7 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 mode=${1:-run}
 here=$PWD
-build() { dotnet build -nologo -v q "$@" | grep -E "error|rror\(s\)" || true; }
+build() { local out; out=$(dotnet build -nologo -v q "$@" 2>&1) || { echo "$out"; return 1; }; }
 build stubs/services/Services.csproj
 if [ "$mode" = test ]; then build tests/ceTwit.Tests.csproj; else build src/ceTwit.csproj; fi
 

@@ -74,7 +74,7 @@ public class TimelineTests
         Assert.NotEmpty(replies);
         Assert.All(replies, t => Assert.Contains("@alice", t));
         App.Click(Main, "menuItem15_Click");
-        Assert.Equal(new[] { "bob: Meet at six? () " }, App.Items().Select(t => t.Substring(0, t.IndexOf('(', 5) + 3)).Distinct());
+        Assert.StartsWith("bob: Meet at six? () (", Assert.Single(App.Items()));
         App.Click(Main, "menuItem12_Click");
         Assert.Contains(App.Items(), t => t.StartsWith("carol: Morning run"));
         Assert.True(App.Items().Length > replies.Length);
@@ -91,6 +91,7 @@ public class TimelineTests
     [Fact]
     public void ErrorsShowAnErrorRowAndMarkTheTitle()
     {
+        IWebProxy proxy = WebRequest.DefaultWebProxy;
         try
         {
             ceTwit.password = "wrong";
@@ -106,7 +107,7 @@ public class TimelineTests
         finally
         {
             ceTwit.password = "alicepw";
-            WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
+            WebRequest.DefaultWebProxy = proxy;
         }
         App.Refresh();
         Assert.DoesNotContain(App.Items(), t => t.StartsWith("Error"));
