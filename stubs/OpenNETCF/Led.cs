@@ -6,7 +6,7 @@ namespace OpenNETCF.WindowsCE.Notification
 {
     public class Led
     {
-        public enum LedState { Off, On, Blink }
+        public enum LedState { Off, On }
 
         public void SetLedStatus(int led, LedState state)
         {
