@@ -1,7 +1,6 @@
 namespace ceTwit_sp
 {
     using System;
-    using System.IO;
     using System.Net;
 
     using System.Drawing;
@@ -90,22 +89,9 @@ public class Follow : Form
         string url = "http://twitter.com/friendships/" + operation + "/" + textBox1.Text.Trim() + ".xml";
 
         Cursor.Current = Cursors.WaitCursor;
-        ServicePointManager.Expect100Continue = false;
         try
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-            CredentialCache cc = new CredentialCache();
-            cc.Add(new Uri(url), "Basic", new NetworkCredential(ceTwit.username, ceTwit.password));
-            request.Credentials = cc;
-            request.PreAuthenticate = true;
-            request.Timeout = 10000;
-            request.Method = "POST";
-            request.ContentLength = 0;
-            using (WebResponse response = request.GetResponse())
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-            {
-                ceTwit.LastCommString = reader.ReadToEnd();
-            }
+            ceTwit.LastCommString = status.post(url, new byte[0]);
             label1.Text = (ceTwit.followOperation == 1 ? "Now following " : "Stopped following ") + textBox1.Text;
             menuItem1.Enabled = false;
             menuItem2.Text = "Close";

@@ -139,27 +139,9 @@ public class status : Form
         }
         byte[] data = Encoding.ASCII.GetBytes(postString);
 
-        ServicePointManager.Expect100Continue = false;
         try
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-            CredentialCache cc = new CredentialCache();
-            cc.Add(new Uri(url), "Basic", new NetworkCredential(ceTwit.username, ceTwit.password));
-            request.Credentials = cc;
-            request.PreAuthenticate = true;
-            request.Timeout = 10000;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            request.ContentLength = data.Length;
-            using (Stream dataStream = request.GetRequestStream())
-            {
-                dataStream.Write(data, 0, data.Length);
-            }
-            using (WebResponse response = request.GetResponse())
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-            {
-                ceTwit.LastCommString = reader.ReadToEnd();
-            }
+            ceTwit.LastCommString = post(url, data);
             return 200;
         }
         catch (WebException ex)
@@ -175,6 +157,30 @@ public class status : Form
             }
             ceTwit.LastCommString = statusLabel.Text + " " + ex.Message;
             return 400;
+        }
+    }
+
+    // Posts with the account's Basic credentials and returns the response; a failure throws WebException.
+    public static string post(string url, byte[] data)
+    {
+        ServicePointManager.Expect100Continue = false;
+        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+        CredentialCache cc = new CredentialCache();
+        cc.Add(new Uri(url), "Basic", new NetworkCredential(ceTwit.username, ceTwit.password));
+        request.Credentials = cc;
+        request.PreAuthenticate = true;
+        request.Timeout = 10000;
+        request.Method = "POST";
+        request.ContentType = "application/x-www-form-urlencoded";
+        request.ContentLength = data.Length;
+        using (Stream dataStream = request.GetRequestStream())
+        {
+            dataStream.Write(data, 0, data.Length);
+        }
+        using (WebResponse response = request.GetResponse())
+        using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+        {
+            return reader.ReadToEnd();
         }
     }
 
