@@ -227,6 +227,22 @@ namespace ceTwit_sp
             }
         }
 
+        // The arrow keys go to Zoom_KeyDown; none of them moves the focus to the scroll bar, which
+        // would then take the arrows itself and move its thumb out of step with the list.
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            switch (keyData)
+            {
+                case Keys.Up:
+                case Keys.Down:
+                case Keys.Left:
+                case Keys.Right:
+                    return false;
+                default:
+                    return base.ProcessDialogKey(keyData);
+            }
+        }
+
         private void pictureBox1_Click(object sender, EventArgs e)
         {
 

@@ -65,7 +65,15 @@ public static class App
 
     public static void Click(object target, string handler) => Call(target, handler, null, EventArgs.Empty);
 
-    public static void Key(object target, string handler, Keys key) => Call(target, handler, null, new KeyEventArgs(key));
+    // A key press as the message loop hands it on: the focused control's key processing first
+    // (IsInputKey, else the form's dialog keys), then its window procedure, KeyPreview and KeyDown.
+    public static void Key(Form form, Keys key) => Run(() =>
+    {
+        Control focused = form.ActiveControl ?? form;
+        Message m = Message.Create(focused.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+        if (focused.PreProcessControlMessage(ref m) != PreProcessControlState.MessageProcessed)
+            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(focused, new object[] { m });
+    });
 
     public static T Field<T>(object target, string name) =>
         (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);

@@ -120,9 +120,9 @@ public class TimelineTests
         App.Refresh();
         int page = App.Run(() => Main.Height / Main.timeline2.ItemHeight);
         App.Run(() => Main.timeline2.SelectedIndex = 0);
-        App.Key(Main, "ceTwit_KeyDown", Keys.Right);
+        App.Key(Main, Keys.Right);
         Assert.Equal(page, App.Run(() => Main.timeline2.SelectedIndex));
-        App.Key(Main, "ceTwit_KeyDown", Keys.Left);
+        App.Key(Main, Keys.Left);
         Assert.Equal(0, App.Run(() => Main.timeline2.SelectedIndex));
         App.Click(Main, "menuItem26_Click");
         Assert.Equal(-1, App.Run(() => Main.timeline2.SelectedIndex));

@@ -17,7 +17,7 @@ public class ZoomBrowserAndRefreshTests
     {
         App.Refresh();
         App.Select(row);
-        App.Key(Main, "ceTwit_KeyDown", Keys.Return);
+        App.Key(Main, Keys.Return);
         return App.Open<Zoom>();
     }
 
@@ -30,12 +30,13 @@ public class ZoomBrowserAndRefreshTests
         Assert.Equal("bob", name());
         Assert.StartsWith(" Meet at six?", App.Run(() => zoom.tweet.Text));
         Assert.NotNull(App.Run(() => zoom.pictureBox1.Image));
-        App.Key(zoom, "Zoom_KeyDown", Keys.Down);
+        App.Key(zoom, Keys.Right); // must not hand the arrows to the scroll bar
+        App.Key(zoom, Keys.Down);
         Assert.Equal(App.Items()[index + 1].Split(':')[0], name());
         Assert.Equal(index + 1, App.Run(() => App.Field<VScrollBar>(zoom, "vScrollBar1").Value));
-        App.Key(zoom, "Zoom_KeyDown", Keys.Up);
+        App.Key(zoom, Keys.Up);
         Assert.Equal("bob", name());
-        App.Key(zoom, "Zoom_KeyDown", Keys.Return);
+        App.Key(zoom, Keys.Return);
         Assert.True(App.Run(() => zoom.IsDisposed));
         Assert.False(ceTwit.threadLock);
     }

@@ -1,6 +1,7 @@
 // Stand-in for OpenNETCF's ListBox2 (OpenNETCF is not served by any registry): an owner-drawn list
 // with only the members ceTwit uses. Each visible row is painted by the DrawItem handler; the list
-// keeps a selection, answers Up/Down, the mouse and its scroll bar, and scrolls in EnsureVisible.
+// keeps a selection, answers Up/Down (Left/Right go on to the form), the mouse and its scroll bar,
+// and scrolls in EnsureVisible.
 using System;
 using System.Collections;
 using System.Drawing;
@@ -182,7 +183,8 @@ namespace OpenNETCF.Windows.Forms
 
         protected override bool IsInputKey(Keys keyData)
         {
-            return keyData == Keys.Up || keyData == Keys.Down || base.IsInputKey(keyData);
+            // Left and Right are handed on to the form's KeyDown, as the real control does.
+            return keyData == Keys.Up || keyData == Keys.Down || keyData == Keys.Left || keyData == Keys.Right || base.IsInputKey(keyData);
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
