@@ -231,16 +231,8 @@ namespace ceTwit_sp
         // would then take the arrows itself and move its thumb out of step with the list.
         protected override bool ProcessDialogKey(Keys keyData)
         {
-            switch (keyData)
-            {
-                case Keys.Up:
-                case Keys.Down:
-                case Keys.Left:
-                case Keys.Right:
-                    return false;
-                default:
-                    return base.ProcessDialogKey(keyData);
-            }
+            bool arrow = keyData == Keys.Up || keyData == Keys.Down || keyData == Keys.Left || keyData == Keys.Right;
+            return !arrow && base.ProcessDialogKey(keyData);
         }
 
         private void pictureBox1_Click(object sender, EventArgs e)
