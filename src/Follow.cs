@@ -86,7 +86,7 @@ public class Follow : Form
     private void menuItem1_Click(object sender, EventArgs e)
     {
         string operation = ceTwit.followOperation == 1 ? "create" : "destroy";
-        string url = "http://twitter.com/friendships/" + operation + "/" + textBox1.Text.Trim() + ".xml";
+        string url = "https://twitter.com/friendships/" + operation + "/" + textBox1.Text.Trim() + ".xml";
 
         Cursor.Current = Cursors.WaitCursor;
         try

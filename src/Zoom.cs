@@ -84,7 +84,7 @@ namespace ceTwit_sp
                     ceTwit.LastCommString = sr.ReadToEnd();
                     // Incoming text uses bare \n; the controls here need \r\n to break lines.
                     ceTwit.LastCommString = ceTwit.LastCommString.Replace("\n", "\r\n"); //make the string compatible with ce gui, twitter uses just \n
-                    byte[] tempData = System.Text.Encoding.ASCII.GetBytes(ceTwit.LastCommString);
+                    byte[] tempData = System.Text.Encoding.UTF8.GetBytes(ceTwit.LastCommString);
                     MemoryStream stream = new MemoryStream(tempData);
                     XmlTextReader reader = new XmlTextReader(stream);
                     while (reader.Read())
@@ -130,9 +130,18 @@ namespace ceTwit_sp
             return ResponseURI + ": " + text;
         }
         /// <summary>
+        /// The table the main list shows: the checked timeline's, the merged one when none is
+        /// checked. Its row index is the list's index.
+        /// </summary>
+        private static DataTable shownTable
+        {
+            get { return ceTwit.staticVar.menuItem14.Checked ? ceTwit.ReplyTable : ceTwit.staticVar.menuItem15.Checked ? ceTwit.DirectTable : ceTwit.dt; }
+        }
+
+        /// <summary>
         /// Loads the cached avatar for the selected row. The row index is the timeline index,
         /// applied to whichever table the checked menu item selects. If no item is checked, or
-        /// avatars are off, the previous image stays.
+        /// avatars are off, the previous image stays; a row whose avatar is not cached shows none.
         /// </summary>
         private void doPopupPic()
         {
@@ -140,33 +149,45 @@ namespace ceTwit_sp
             {
                 int which = ceTwit.staticVar.timeline2.SelectedIndex;
                 // Rows marked "Error" have no avatar file, so the image is left unchanged.
-                if(ceTwit.dt.Rows[which]["screen_name"].ToString() == "Error")
+                if(shownTable.Rows[which]["screen_name"].ToString() == "Error")
                     return;
-                if (ceTwit.staticVar.menuItem12.Checked)
+                Image previous = pictureBox1.Image;
+                try
                 {
+                    if (ceTwit.staticVar.menuItem12.Checked)
+                    {
 
-                    string fullimage = (string)ceTwit.dt.Rows[which]["image"];
-                    // The cache file name is the screen name, a dash, then the last path segment
-                    // of the image URL. For example, ".../abc/pic.png" for user "bob" gives
-                    // "bob-pic.png".
-                    string image = fullimage.Substring(fullimage.LastIndexOf("/") + 1);
-                    pictureBox1.Image = new Bitmap(ceTwit.cacheDir + "\\avatars\\" +
-                        ceTwit.dt.Rows[which]["screen_name"] + "-" + image);
+                        string fullimage = (string)ceTwit.dt.Rows[which]["image"];
+                        // The cache file name is the screen name, a dash, then the last path segment
+                        // of the image URL. For example, ".../abc/pic.png" for user "bob" gives
+                        // "bob-pic.png".
+                        string image = fullimage.Substring(fullimage.LastIndexOf("/") + 1);
+                        pictureBox1.Image = new Bitmap(ceTwit.cacheDir + "\\avatars\\" +
+                            ceTwit.dt.Rows[which]["screen_name"] + "-" + image);
+                    }
+                    else if (ceTwit.staticVar.menuItem14.Checked)
+                    {
+                        string fullimage = (string)ceTwit.ReplyTable.Rows[which]["image"];
+                        string image = fullimage.Substring(fullimage.LastIndexOf("/") + 1);
+                        pictureBox1.Image = new Bitmap(ceTwit.cacheDir + "\\avatars\\" +
+                            ceTwit.ReplyTable.Rows[which]["screen_name"] + "-" + image);
+                    }
+                    else if (ceTwit.staticVar.menuItem15.Checked)
+                    {
+                        string fullimage = (string)ceTwit.DirectTable.Rows[which]["image"];
+                        string image = fullimage.Substring(fullimage.LastIndexOf("/") + 1);
+                        pictureBox1.Image = new Bitmap(ceTwit.cacheDir + "\\avatars\\" +
+                            ceTwit.DirectTable.Rows[which]["screen_name"] + "-" + image);
+                    }
                 }
-                else if (ceTwit.staticVar.menuItem14.Checked)
+                catch (Exception)
                 {
-                    string fullimage = (string)ceTwit.ReplyTable.Rows[which]["image"];
-                    string image = fullimage.Substring(fullimage.LastIndexOf("/") + 1);
-                    pictureBox1.Image = new Bitmap(ceTwit.cacheDir + "\\avatars\\" +
-                        ceTwit.ReplyTable.Rows[which]["screen_name"] + "-" + image);
+                    // No cached avatar for this row (its download failed).
+                    pictureBox1.Image = null;
                 }
-                else if (ceTwit.staticVar.menuItem15.Checked)
-                {
-                    string fullimage = (string)ceTwit.DirectTable.Rows[which]["image"];
-                    string image = fullimage.Substring(fullimage.LastIndexOf("/") + 1);
-                    pictureBox1.Image = new Bitmap(ceTwit.cacheDir + "\\avatars\\" +
-                        ceTwit.DirectTable.Rows[which]["screen_name"] + "-" + image);
-                }
+                // The previous row's avatar is released once it is no longer shown.
+                if (previous != null && previous != pictureBox1.Image)
+                    previous.Dispose();
             }
         }
 
@@ -262,7 +283,7 @@ namespace ceTwit_sp
                 twitPicBox1.Image = null;
                 return;
             }
-            // The box becomes visible before the download starts, so it shows empty if loading
+            // The box becomes visible before the download starts; it is hidden again if loading
             // fails.
             twitPicBox1.Visible = true;
             string thumbnailUrl;
@@ -288,9 +309,10 @@ namespace ceTwit_sp
                 }
                 catch (Exception ex)
                 {
-                    // Failures are recorded only in LastCommString. The wait cursor set above is
-                    // not reset on this path.
+                    // Failures are recorded in LastCommString.
                     ceTwit.LastCommString = "An error occured loading a twitpic " + ex.ToString();
+                    twitPicBox1.Visible = false;
+                    Cursor.Current = Cursors.Default;
                 }
             }
 
@@ -308,11 +330,11 @@ namespace ceTwit_sp
         {
             if (!replyStatus.Visible)
             {
-                if (ceTwit.dt.Rows[ceTwit.staticVar.timeline2.SelectedIndex]["in_reply_to"].ToString() != "")
+                if (shownTable.Rows[ceTwit.staticVar.timeline2.SelectedIndex]["in_reply_to"].ToString() != "")
                 {
                     Cursor.Current = Cursors.WaitCursor;
                     replyStatus.Visible = true;
-                    replyStatus.Text = fetchSingleTweet(ceTwit.dt.Rows[ceTwit.staticVar.timeline2.SelectedIndex]["in_reply_to"].ToString());
+                    replyStatus.Text = fetchSingleTweet(shownTable.Rows[ceTwit.staticVar.timeline2.SelectedIndex]["in_reply_to"].ToString());
                     Cursor.Current = Cursors.Default;
                 }
                 else

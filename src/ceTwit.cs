@@ -79,10 +79,10 @@ namespace ceTwit_sp
 
         public static bool threadLock = false;
 
-        public static string URLFriend = "http://twitter.com/statuses/friends_timeline.xml?count=40";
-        public static string URLFriend200 = "http://twitter.com/statuses/friends_timeline.xml?count=200";
-        public static string URLDirect = "http://twitter.com/direct_messages.xml";
-        public static string URLReplies = "http://twitter.com/statuses/replies.xml";
+        public static string URLFriend = "https://twitter.com/statuses/friends_timeline.xml?count=40";
+        public static string URLFriend200 = "https://twitter.com/statuses/friends_timeline.xml?count=200";
+        public static string URLDirect = "https://twitter.com/direct_messages.xml";
+        public static string URLReplies = "https://twitter.com/statuses/replies.xml";
 
         public static int followOperation=0;
 
@@ -275,9 +275,12 @@ namespace ceTwit_sp
         private void lit_Tick1(object sender, System.EventArgs e) {
      if (!threadLock) {
       threadLock=true;
-      fetch_timeline(URLDirect);
-      fetch_timeline(URLReplies);
-      fetch_timeline(URLFriend);
+      // The timer ticks on a worker thread: the shared tables are filled on the UI thread.
+      staticVar.Invoke(new EventHandler(delegate {
+       fetch_timeline(URLDirect);
+       fetch_timeline(URLReplies);
+       fetch_timeline(URLFriend);
+      }));
       staticVar.Invoke(this.tickerDelegate1,new object[] { DateTime.Now.ToString()});
      }
     }
@@ -393,7 +396,7 @@ namespace ceTwit_sp
                             LastCommString += " Response error from twitter trying to recover ";
                         }
 
-                        MemoryStream msLastComm = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(LastCommString));
+                        MemoryStream msLastComm = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(LastCommString));
 
                         XmlTextReader timelineXml = new XmlTextReader(msLastComm);
                         timelineXml.XmlResolver = null;
@@ -576,7 +579,14 @@ namespace ceTwit_sp
                                                 dt.Rows.Add(newrow);
                                                 if (avatars == true)
                                                 {
-                                                    download_avatar(authAvatar, authName);
+                                                    try
+                                                    {
+                                                        download_avatar(authAvatar, authName);
+                                                    }
+                                                    catch (System.Exception)
+                                                    {
+                                                        // No cached avatar: the row is drawn with the stock image.
+                                                    }
                                                 }
                                             }
 
@@ -635,7 +645,7 @@ namespace ceTwit_sp
                 newrow[3] = "Status:->" + statusCodeString;
                 newrow[4] = "";
                 newrow[5] = DateTime.Now.ToString();
-                newrow[6] = DateTime.Now.ToString();
+                newrow[6] = DateTime.UtcNow.ToString();
                 newrow[7] = timeline;
                 newrow[8] = false;
                 newrow[9] = "";
@@ -676,7 +686,7 @@ namespace ceTwit_sp
                 newrow[3] = "A Network error or timeout occured, API offline or network connection is down";
                 newrow[4] = "";
                 newrow[5] = DateTime.Now.ToString();
-                newrow[6] = DateTime.Now.ToString();
+                newrow[6] = DateTime.UtcNow.ToString();
                 newrow[7] = timeline;
                 newrow[8] = false;
                 newrow[9] = "";
@@ -729,12 +739,12 @@ namespace ceTwit_sp
 
             HttpWebRequest wrdlWebRequest = (HttpWebRequest)WebRequest.Create(imageUrl);
             // Retreive the web response
-            HttpWebResponse wrdlWebResponse = (HttpWebResponse)wrdlWebRequest.GetResponse();
-            Stream wrdstreamResponse = wrdlWebResponse.GetResponseStream();
-            Image im = new Bitmap(wrdstreamResponse);
-            im.Save(avatarPath, System.Drawing.Imaging.ImageFormat.Jpeg);
-            
-            wrdstreamResponse.Close();
+            using (HttpWebResponse wrdlWebResponse = (HttpWebResponse)wrdlWebRequest.GetResponse())
+            using (Stream wrdstreamResponse = wrdlWebResponse.GetResponseStream())
+            using (Image im = new Bitmap(wrdstreamResponse))
+            {
+                im.Save(avatarPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
         }
 
         private static string avatarFile(string screen_name, string baseName)
@@ -870,7 +880,7 @@ namespace ceTwit_sp
 			this.Text="Fetching Timeline";
             if (urlIn.Equals(""))
 			{
-                urlIn = "http://twitter.com/statuses/public_timeline.xml";
+                urlIn = "https://twitter.com/statuses/public_timeline.xml";
 
 			}
 			
@@ -1009,6 +1019,7 @@ namespace ceTwit_sp
 		private void menuItem7_Click(object sender, System.EventArgs e)
 		{
             int index = timeline2.SelectedIndex;
+            if (index < 0) return;
 			string SCard=(string) tweetText[index];
             
             char[] separatechar = {':'};
@@ -1034,6 +1045,7 @@ namespace ceTwit_sp
 		private void menuItem8_Click(object sender, System.EventArgs e)
 		{
             int index = timeline2.SelectedIndex;
+            if (index < 0) return;
             string SCard = (string)tweetText[index];
 
             char[] separatechar = { ':' };
@@ -1071,6 +1083,7 @@ namespace ceTwit_sp
 		private void menuItem10_Click(object sender, System.EventArgs e)
 		{
             int index = timeline2.SelectedIndex;
+            if (index < 0) return;
             string SCard = (string)tweetText[index];
 
             char[] separatechar = { ':' };
@@ -1118,7 +1131,7 @@ namespace ceTwit_sp
             timeline = 5;
             clearTimelineChecks();
             this.timeline2.Items.Clear();
-            fetch_timeline("http://twitter.com/direct_messages/sent.xml");
+            fetch_timeline("https://twitter.com/direct_messages/sent.xml");
         }
         private void menuItem22_Click(object sender, System.EventArgs e)
         {
@@ -1216,7 +1229,7 @@ namespace ceTwit_sp
                     stringsarray = myText.Split(separatechar);
                     
                     
-                    browLaunch("http://www.skweezer.com/s.aspx?q=" + stringsarray[0]);
+                    browLaunch("http://www.skweezer.com/s.aspx?q=" + UrlEncode(stringsarray[0]));
                     
                 }
             }
@@ -1460,6 +1473,7 @@ namespace ceTwit_sp
                     }
                    
                     Image iconImage=stockImagelist.Images[1];
+                    Image stockImage = iconImage;
 
                     try
                     {
@@ -1528,6 +1542,8 @@ namespace ceTwit_sp
 
                         System.Drawing.GraphicsUnit.Pixel, ia
                         );
+                    // An avatar is read from its file for this paint alone.
+                    if (iconImage != stockImage) iconImage.Dispose();
 
 
                         Rectangle titleRect = new Rectangle(imageWidth+4, detailRect.Top, detailRect.Right-imageWidth-5, detailRect.Bottom);

@@ -129,6 +129,7 @@ public class pingfm : Form
         // If update failed....
         if (retVal != 200 )
         {	
+            Text = "ping.fm";
             return;
         }
 
@@ -210,9 +211,14 @@ public class pingfm : Form
 			// Store the last comm
 			ceTwit.LastCommString = responseFromServer;
 			
-			// Any response that arrives without an exception is treated as success; its content is
-			// not checked.
+			// The service answers <rsp status="OK"> on success and <rsp status="FAIL"> otherwise,
+			// for instance for a wrong user key.
 			returnVal = 200;
+			if (responseFromServer.IndexOf("status=\"OK\"") < 0)
+			{
+				statusLabel.Text = "Error updating ping.fm";
+				returnVal = 400;
+			}
 			
 			// Clean up the streams.
 			response.Close();

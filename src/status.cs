@@ -131,7 +131,7 @@ public class status : Form
 
     private int update()
     {
-        string url = "http://twitter.com/statuses/update.xml";
+        string url = "https://twitter.com/statuses/update.xml";
         string postString = "status=" + ceTwit.UrlEncode(statusText.Text);
         if (ceTwit.in_reply_to_status_id != "")
         {

@@ -182,7 +182,7 @@ public class twitPic : Form
         ServicePointManager.Expect100Continue = false;
         try
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://twitpic.com/api/uploadAndPost");
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://twitpic.com/api/uploadAndPost");
             request.Method = "POST";
             request.Timeout = 30000;
             request.ContentType = "multipart/form-data; boundary=" + boundary;

@@ -52,7 +52,7 @@ public class PostingTests
         App.Click(Main, "menuItem29_Click");
         Assert.True(ceTwit.threadLock);
         Update(App.Open<status>(), "hello from the phone");
-        Assert.Contains("POST http://twitter.com/statuses/update.xml user=alice status=hello from the phone", App.ServiceLog());
+        Assert.Contains("POST https://twitter.com/statuses/update.xml user=alice status=hello from the phone", App.ServiceLog());
         App.Refresh();
         Assert.Contains(App.Items(), t => t.StartsWith("alice: hello from the phone (web)"));
     }
@@ -89,6 +89,18 @@ public class PostingTests
         Assert.Equal("@bob ", App.Run(() => form.statusText.Text));
         Update(form, "fine thanks");
         Assert.Contains("user=alice status=@bob fine thanks in_reply_to_status_id=3", App.ServiceLog());
+    }
+
+    [Fact]
+    public void ReplyDirectMessageAndProfileWithNoSelectionDoNothing()
+    {
+        App.Refresh();
+        App.Click(Main, "menuItem26_Click");
+        int forms = App.Run(() => Application.OpenForms.Count);
+        App.Click(Main, "menuItem7_Click");
+        App.Click(Main, "menuItem8_Click");
+        App.Click(Main, "menuItem10_Click");
+        Assert.Equal(forms, App.Run(() => Application.OpenForms.Count));
     }
 
     [Fact]
@@ -130,6 +142,7 @@ public class PostingTests
         Assert.Equal("dave", App.Run(() => form.textBox1.Text));
         App.Click(form, "menuItem1_Click");
         Assert.Equal("Now following dave", App.Run(() => form.label1.Text));
+        Assert.Contains("POST https://twitter.com/friendships/create/dave.xml user=alice", App.ServiceLog());
         App.Click(form, "menuItem2_Click");
         Assert.Contains("<screen_name>dave</screen_name>", App.Service("alice", friends));
 
@@ -169,7 +182,7 @@ public class PostingTests
         App.Click(form, "menuItem1_Click");
         Assert.True(App.Run(() => form.IsDisposed));
         Assert.False(ceTwit.threadLock);
-        Assert.Contains("username=alice message=my picture media=<" + new FileInfo(picture).Length + " bytes>", App.ServiceLog());
+        Assert.Contains("POST https://twitpic.com/api/uploadAndPost username=alice message=my picture media=<" + new FileInfo(picture).Length + " bytes>", App.ServiceLog());
         App.Refresh();
         Assert.Contains(App.Items(), t => Regex.IsMatch(t, @"^alice: my picture http://twitpic\.com/p\d+ \(web\)"));
     }

@@ -58,9 +58,13 @@ public class TimelineTests
     [Fact]
     public void RefreshPicksUpANewStatus()
     {
-        App.Service("bob", "http://twitter.com/statuses/update.xml", "status=fresh+from+bob");
+        App.Service("bob", "http://twitter.com/statuses/update.xml", "status=fresh+from+bob%2c+Gr%c3%bc%c3%9fe");
+        int seen = App.ServiceLog().Length;
         App.Refresh();
-        Assert.StartsWith("bob: fresh from bob (web) (", App.Items()[0]);
+        Assert.StartsWith("bob: fresh from bob, Grüße (web) (", App.Items()[0]);
+        string log = App.ServiceLog().Substring(seen);
+        Assert.Contains("GET https://twitter.com/statuses/friends_timeline.xml?count=40 user=alice", log);
+        Assert.DoesNotMatch(@"http://\S+ user=", log);
         Assert.Matches(@"^ceTwit@\d", App.Run(() => Main.Text));
     }
 
@@ -112,6 +116,29 @@ public class TimelineTests
         App.Refresh();
         Assert.DoesNotContain(App.Items(), t => t.StartsWith("Error"));
         Assert.DoesNotContain("@!", App.Run(() => Main.Text));
+    }
+
+    [Fact]
+    public void AFailedAvatarLosesNoRowsAndZoomStillOpens()
+    {
+        string cacheDir = ceTwit.cacheDir;
+        try
+        {
+            ceTwit.cacheDir = Path.Combine(App.Home, "no-such-folder", "cache");
+            App.Service("carol", "http://twitter.com/statuses/update.xml", "status=no+avatar+for+this+one");
+            App.Refresh();
+            Assert.DoesNotContain(App.Items(), t => t.StartsWith("Error"));
+            Assert.Contains(App.Items(), t => t.StartsWith("carol: Morning run"));
+            App.Select("carol: no avatar for this one");
+            App.Key(Main, Keys.Return);
+            Zoom zoom = App.Open<Zoom>();
+            Assert.StartsWith(" no avatar for this one", App.Run(() => zoom.tweet.Text));
+            App.Key(zoom, Keys.Return);
+        }
+        finally
+        {
+            ceTwit.cacheDir = cacheDir;
+        }
     }
 
     [Fact]

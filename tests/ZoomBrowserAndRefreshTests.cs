@@ -61,13 +61,18 @@ public class ZoomBrowserAndRefreshTests
     }
 
     [Fact]
-    public void ZoomShowsTheRepliedToStatusOverHttps()
+    public void ZoomShowsTheRepliedToStatusOverHttpsFromTheRepliesView()
     {
-        Zoom zoom = OpenZoom("bob: @alice how is it?");
+        App.Refresh();
+        App.Click(Main, "menuItem14_Click");
+        App.Select("bob: @alice how is it?");
+        App.Key(Main, Keys.Return);
+        Zoom zoom = App.Open<Zoom>();
         App.Click(zoom, "menuItem4_Click_1");
-        Assert.Equal("alice: Trying out a new phone client", App.Run(() => App.Field<Label>(zoom, "replyStatus").Text));
+        Assert.Equal("alice: Trying out a new phone client, très bien", App.Run(() => App.Field<Label>(zoom, "replyStatus").Text));
         Assert.Contains("GET https://twitter.com/statuses/show/2.xml user=alice", App.ServiceLog());
         App.Click(zoom, "menuItem1_Click");
+        App.Click(Main, "menuItem12_Click");
     }
 
     [Fact]
@@ -76,6 +81,11 @@ public class ZoomBrowserAndRefreshTests
         App.Click(Main, "menuItem13_Click");
         pingfm form = App.Open<pingfm>();
         App.Run(() => form.statusText.Text = "pinging along");
+        ceTwit.PingFMkey = "not-a-key";
+        App.Click(form, "menuItem1_Click");
+        Assert.Equal("Error updating ping.fm", App.Run(() => form.statusLabel.Text));
+        Assert.Equal("pinging along", App.Run(() => form.statusText.Text));
+        ceTwit.PingFMkey = "alice-ping-key";
         App.Click(form, "menuItem1_Click");
         Assert.True(App.Run(() => form.IsDisposed));
         Assert.False(ceTwit.threadLock);
@@ -96,11 +106,11 @@ public class ZoomBrowserAndRefreshTests
         App.WaitFor(() => File.Exists(log) && File.ReadAllLines(log).Length == 4);
         Assert.Equal(new[]
         {
-            "open http://www.twitter.com/bob",
-            "open http://www.skweezer.com/s.aspx?q=http://example.com/notes",
             "open http://example.com/notes",
             "open http://www.appvendor.example/about.php?ver=" + ceTwit.version,
-        }, File.ReadAllLines(log).OrderBy(l => l.Contains("appvendor")).ToArray());
+            "open http://www.skweezer.com/s.aspx?q=http%3a%2f%2fexample.com%2fnotes",
+            "open http://www.twitter.com/bob",
+        }, File.ReadAllLines(log).OrderBy(l => l, StringComparer.Ordinal).ToArray());
     }
 
     [Fact]
@@ -115,10 +125,13 @@ public class ZoomBrowserAndRefreshTests
             Assert.Equal(TimeSpan.FromMinutes(3), timer.Interval);
             App.Service("carol", "http://twitter.com/statuses/update.xml", "status=%40alice+while+you+wait");
             App.Out.GetStringBuilder().Clear();
+            bool offTheUiThread = false;
+            ceTwit.dt.RowChanged += (s, e) => offTheUiThread |= Main.InvokeRequired;
             timer.FirstEventTime = DateTime.Now;
             timer.Interval = TimeSpan.FromSeconds(30);
             timer.Enabled = true;
             App.WaitFor(() => App.Items().Any(t => t.StartsWith("carol: @alice while you wait")));
+            Assert.False(offTheUiThread);
             App.WaitFor(() => App.Out.ToString().Contains("LED 1: On\n") && App.Out.ToString().Contains("LED 1: Off\n"), 5);
         }
         finally

@@ -1,7 +1,8 @@
 // Stand-in for twitter.com, twitpic.com and api.ping.fm, which can't be had here. It is the HTTP
 // proxy that the program is pointed at through http_proxy: plain requests come with absolute URLs,
 // https ones through CONNECT, answered with a certificate for the asked host signed by a CA made at
-// start. Accounts, follows and first statuses come from data.json; state lives in memory.
+// start. Accounts, follows, first statuses and the ping.fm user keys it takes come from data.json;
+// state lives in memory.
 // Usage: Services PORT DATA.json CA.pem  (listens on 127.0.0.1 only; one log line per request)
 using System.Net;
 using System.Net.Security;
@@ -39,6 +40,7 @@ class Data
     public List<User> users { get; set; }
     public List<Post> statuses { get; set; }
     public List<Post> direct_messages { get; set; }
+    public List<string> pingfm_keys { get; set; } = new();
 }
 
 class Request
@@ -254,6 +256,8 @@ static class Program
         if (req.Host == "api.ping.fm" && path == "/v1/user.post")
         {
             string key = req.Form.GetValueOrDefault("user_app_key", "");
+            if (!data.pingfm_keys.Contains(key))
+                return Response.Xml("<rsp status=\"FAIL\">\n  <transaction>0</transaction>\n  <method>user.post</method>\n  <message>User application key is invalid.</message>\n</rsp>");
             if (!pings.ContainsKey(key))
                 pings[key] = new List<string>();
             pings[key].Add(req.Form.GetValueOrDefault("body", ""));
