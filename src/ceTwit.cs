@@ -11,7 +11,7 @@ using System.Xml;
 using System.Globalization;
 using Microsoft.Win32;
 using System.Reflection;
-using OpenNETCF_Test.WindowsCE;
+using OpenNETCF.WindowsCE;
 using OpenNETCF.WindowsCE.Notification;
 using OpenNETCF.Windows.Forms;
 using System.Runtime.InteropServices; 

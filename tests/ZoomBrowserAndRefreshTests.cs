@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using ceTwit_sp;
-using OpenNETCF_Test.WindowsCE;
+using OpenNETCF.WindowsCE;
 using Xunit;
 
 public class ZoomBrowserAndRefreshTests

@@ -3,7 +3,7 @@
 using System;
 using System.Threading;
 
-namespace OpenNETCF_Test.WindowsCE
+namespace OpenNETCF.WindowsCE
 {
     public class LargeIntervalTimer : IDisposable
     {
