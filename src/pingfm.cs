@@ -120,7 +120,7 @@ public class pingfm : Form
         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
         // Blocks the UI thread until the post finishes or throws; the text box is disabled and the
         // wait cursor shown for that whole time.
-        retVal = update3();
+        retVal = update();
         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 
         statusText.Enabled = true;
@@ -152,7 +152,7 @@ public class pingfm : Form
     }
 
 	
-    private int update3()
+    private int update()
     {
     	int returnVal = 200;
         Text = "Sending Update....";
@@ -240,11 +240,7 @@ public class pingfm : Form
 	{
 		try
 		{
-			// This array is replaced on the next line; GetBytes sizes the result itself.
-			byte[] encData_byte = new byte[data.Length];
-			encData_byte = System.Text.Encoding.UTF8.GetBytes(data);
-			string encodedData = Convert.ToBase64String(encData_byte);
-			return encodedData;
+			return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(data));
 		}
 		catch(Exception e)
 		{
