@@ -251,7 +251,7 @@ public class pingfm : Form
     private void statusText_TextChanged(object sender, EventArgs e)
     {
         // MaxLength is 140, so this shows 0 to 140; e.g. 25 characters typed shows 115.
-        charCount.Text = Convert.ToString(140 - statusText.TextLength);
+        charCount.Text = Convert.ToString(statusText.MaxLength - statusText.TextLength);
     }
 }
 }

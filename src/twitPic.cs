@@ -217,7 +217,7 @@ public class twitPic : Form
 
     private void statusText_TextChanged(object sender, EventArgs e)
     {
-        charCount.Text = Convert.ToString(140 - statusText.TextLength);
+        charCount.Text = Convert.ToString(statusText.MaxLength - statusText.TextLength);
     }
 }
 }
