@@ -1020,11 +1020,11 @@ namespace ceTwit_sp
 		{
             int index = timeline2.SelectedIndex;
             if (index < 0) return;
-			string SCard=(string) tweetText[index];
+			string rowText=tweetText[index];
             
             char[] separatechar = {':'};
 			string[] stringsarray = null;
-			stringsarray = SCard.Split(separatechar);
+			stringsarray = rowText.Split(separatechar);
 			staticVar = this;
 
             if (menuItem12.Checked)
@@ -1046,11 +1046,11 @@ namespace ceTwit_sp
 		{
             int index = timeline2.SelectedIndex;
             if (index < 0) return;
-            string SCard = (string)tweetText[index];
+            string rowText = tweetText[index];
 
             char[] separatechar = { ':' };
 			string[] stringsarray = null;
-			stringsarray = SCard.Split(separatechar);
+			stringsarray = rowText.Split(separatechar);
 
 		    dUser=stringsarray[0];
             staticVar = this;
@@ -1070,10 +1070,9 @@ namespace ceTwit_sp
             {
                 httpat = tweetText[index].IndexOf("http");
                 string reqText = tweetText[index].Substring(httpat);
-                string myText = reqText;
                 char[] separatechar = { ' ' };
                 string[] stringsarray = null;
-                stringsarray = myText.Split(separatechar);
+                stringsarray = reqText.Split(separatechar);
                 Process.Start(stringsarray[0], null);
             }
             catch
@@ -1084,11 +1083,11 @@ namespace ceTwit_sp
 		{
             int index = timeline2.SelectedIndex;
             if (index < 0) return;
-            string SCard = (string)tweetText[index];
+            string rowText = tweetText[index];
 
             char[] separatechar = { ':' };
 			string[] stringsarray = null;
-			stringsarray = SCard.Split(separatechar);
+			stringsarray = rowText.Split(separatechar);
 
 			
 			browLaunch("http://www.twitter.com/" + stringsarray[0]);
@@ -1222,11 +1221,10 @@ namespace ceTwit_sp
                 if (httpat >= 0)
                 {
                     string reqText = tweetText[index].Substring(httpat);
-                    string myText = reqText;
                     
                     char[] separatechar = { ' ' };
                     string[] stringsarray = null;
-                    stringsarray = myText.Split(separatechar);
+                    stringsarray = reqText.Split(separatechar);
                     
                     
                     browLaunch("http://www.skweezer.com/s.aspx?q=" + UrlEncode(stringsarray[0]));
@@ -1244,11 +1242,11 @@ namespace ceTwit_sp
             int index = timeline2.SelectedIndex;
             try
             {
-                string SCard = (string)tweetText[index];
+                string rowText = tweetText[index];
 
                 char[] separatechar = { ':' };
                 string[] stringsarray = null;
-                stringsarray = SCard.Split(separatechar);
+                stringsarray = rowText.Split(separatechar);
                 followOperation = 0;
                 Follow tFac = new Follow();
 
@@ -1267,11 +1265,11 @@ namespace ceTwit_sp
             int index = timeline2.SelectedIndex;
             try
             {
-                string SCard = (string)tweetText[index];
+                string rowText = tweetText[index];
 
                 char[] separatechar = { ':' };
                 string[] stringsarray = null;
-                stringsarray = SCard.Split(separatechar);
+                stringsarray = rowText.Split(separatechar);
                 followOperation = 1;
                 Follow tFac = new Follow();
 
