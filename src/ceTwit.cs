@@ -1394,10 +1394,10 @@ namespace ceTwit_sp
             // Get the rectangle into which we're going to draw the detail text
             Rectangle detailRect = e.Bounds;
 
-            Boolean firstPublicOccurance = false;
+            Boolean favorited = false;
             Boolean iWasDirected = false;
 
-            Color tmpColor = Color.FromArgb(evenR, evenG, evenB);
+            Color evenColor = Color.FromArgb(evenR, evenG, evenB);
             Color oddColor = Color.FromArgb(oddR, oddG, oddB);
             Color replyColor = Color.FromArgb(replyR, replyG, replyB);
             Color directColor = Color.FromArgb(directR, directG, directB);
@@ -1416,7 +1416,7 @@ namespace ceTwit_sp
                     {
                         if ((bool)dt.Rows[e.Index]["favorited"] == true)//favorites
                         {
-                            firstPublicOccurance = true;
+                            favorited = true;
 
                         }
                     }
@@ -1424,7 +1424,7 @@ namespace ceTwit_sp
                     {
                         if ((bool)ReplyTable.Rows[e.Index]["favorited"] == true)
                         {
-                            firstPublicOccurance = true;
+                            favorited = true;
                         }
                     }
 
@@ -1463,7 +1463,7 @@ namespace ceTwit_sp
                         e.Graphics.Clip = new Region(detailRect);
                         e.Graphics.DrawRectangle(m_blackPen, detailRect);
                         if ((e.Index % 2) == 0)
-                            e.DrawBackground(tmpColor);
+                            e.DrawBackground(evenColor);
                         else
                         {
                             e.DrawBackground(oddColor);
@@ -1519,7 +1519,7 @@ namespace ceTwit_sp
                     Color key1 = Color.Pink;
                     ia.SetColorKey(key1, key1);
 
-                    if (firstPublicOccurance == true)
+                    if (favorited == true)
                     {
                         e.Graphics.DrawRectangle(m_redPen,
                         new Rectangle(detailRect.Left , detailRect.Top, imageWidth + 2, imageHeight + 2));
