@@ -53,9 +53,8 @@ namespace ceTwit_sp
 
         private string fetchSingleTweet(string statusID)
         {
-            String ResponseURI = "";
+            String screenName = "";
             String text = "";
-            DateTime dtStart = DateTime.Now;
             string statusCode = "";
             ceTwit.LastCommString = "";
             // Builds the request URL from the status ID with no escaping, so the ID must already
@@ -100,7 +99,7 @@ namespace ceTwit_sp
                                     text = HttpUtility.HtmlDecode(reader.ReadString());
                                     break;
                                 case ("screen_name"):
-                                    ResponseURI = reader.ReadString();
+                                    screenName = reader.ReadString();
                                     break;
                             }
                         }
@@ -127,7 +126,7 @@ namespace ceTwit_sp
             }
             // Always returns "name: text". On any failure both parts are empty and the caller gets
             // ": ".
-            return ResponseURI + ": " + text;
+            return screenName + ": " + text;
         }
         /// <summary>
         /// The table the main list shows: the checked timeline's, the merged one when none is
@@ -302,8 +301,7 @@ namespace ceTwit_sp
                     HttpWebRequest wrGETURL = (HttpWebRequest)WebRequest.Create(thumbnailUrl);
                     HttpWebResponse httpWebResponse = (HttpWebResponse)wrGETURL.GetResponse();
                     System.IO.Stream objStream = httpWebResponse.GetResponseStream();
-                    Image original = new Bitmap(objStream);
-                    twitPicBox1.Image = original;
+                    twitPicBox1.Image = new Bitmap(objStream);
                     Cursor.Current = Cursors.Default;
                     objStream.Close();
                 }
