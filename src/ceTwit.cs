@@ -340,7 +340,7 @@ namespace ceTwit_sp
 		private void fetch_timeline(string urlIn)
 		{
 			string tmpMessage = "";
-			string tmpApp = "";
+			string tmpName = "";
             string tmpSource="";
             string tmpid = "";
 			string authName = "";
@@ -502,7 +502,7 @@ namespace ceTwit_sp
                                         tmpDate = timelineXml.ReadString();
                                         break;
                                     case "name":
-                                        tmpApp = timelineXml.ReadString();
+                                        tmpName = timelineXml.ReadString();
                                         break;
                                     case "status":
                                     case "direct_message":
@@ -511,7 +511,7 @@ namespace ceTwit_sp
                                         {
 
                                             newrow[0] = System.Convert.ToInt64(tmpid);
-                                            newrow[1] = tmpApp;
+                                            newrow[1] = tmpName;
                                             newrow[2] = authName;
                                             newrow[3] = tmpMessage + " (" + tmpSource + ")";
                                             newrow[4] = authAvatar;
@@ -590,7 +590,7 @@ namespace ceTwit_sp
                                                 }
                                             }
 
-                                            tmpApp = "";
+                                            tmpName = "";
                                             authAvatar = "";
                                             tmpMessage = "";
                                             authName = "";
