@@ -175,18 +175,18 @@ public class Account : Form
         ceTwit.vibrate = vibrate.Checked;
         ceTwit.soundpath = soundpath.Text;
         ceTwit.autoRefreshStart = autoRefreshStart.Checked;
-        ceTwit.staticVar.timeline2.ItemHeight = height;
+        ceTwit.mainForm.timeline2.ItemHeight = height;
         if (ceTwit.dt.Rows.Count == 0)
         {
             // The list holds only the "configure an account" prompt, which has no row to draw.
-            ceTwit.staticVar.timeline2.Items.Clear();
+            ceTwit.mainForm.timeline2.Items.Clear();
         }
         menuItem2_Click(sender, e);
     }
 
     private void menuItem2_Click(object sender, EventArgs e)
     {
-        ceTwit.staticVar.Show();
+        ceTwit.mainForm.Show();
         this.Close();
     }
 }

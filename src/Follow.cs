@@ -106,7 +106,7 @@ public class Follow : Form
 
     private void menuItem2_Click(object sender, EventArgs e)
     {
-        ceTwit.staticVar.Show();
+        ceTwit.mainForm.Show();
         this.Close();
     }
 }

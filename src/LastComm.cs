@@ -68,7 +68,7 @@ public class LastComm : Form
 
     private void menuItem1_Click(object sender, EventArgs e)
     {
-        ceTwit.staticVar.Show();
+        ceTwit.mainForm.Show();
         this.Close();
     }
 }

@@ -34,8 +34,8 @@ namespace ceTwit_sp
             vScrollBar1.Height = Height;
             // Maximum is set before Value so that the selected index falls inside the scroll bar's
             // range.
-            vScrollBar1.Maximum = ceTwit.staticVar.timeline2.Items.Count;
-            vScrollBar1.Value = ceTwit.staticVar.timeline2.SelectedIndex;
+            vScrollBar1.Maximum = ceTwit.mainForm.timeline2.Items.Count;
+            vScrollBar1.Value = ceTwit.mainForm.timeline2.SelectedIndex;
             tweet.Width = this.Width - 30;
             tweet.Height = this.Height - 54;
             replyStatus.Width = this.Width - 30;
@@ -43,8 +43,8 @@ namespace ceTwit_sp
             // Each tweetText entry must contain a colon: the part before the first one is shown as
             // the screen name and the rest as the message. Without a colon, IndexOf returns -1 and
             // Substring(0, -1) throws.
-            screenNameText.Text = ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].Substring(0, ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].IndexOf(":"));
-            tweet.Text = ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].Substring(ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].IndexOf(":") + 1);
+            screenNameText.Text = ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].Substring(0, ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].IndexOf(":"));
+            tweet.Text = ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].Substring(ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].IndexOf(":") + 1);
             doPopupPic();
             // Centres the 150x150 thumbnail box inside the text area (form size minus 30 by 54).
             // The 75 is half the box size.
@@ -134,7 +134,7 @@ namespace ceTwit_sp
         /// </summary>
         private static DataTable shownTable
         {
-            get { return ceTwit.staticVar.menuItem14.Checked ? ceTwit.ReplyTable : ceTwit.staticVar.menuItem15.Checked ? ceTwit.DirectTable : ceTwit.dt; }
+            get { return ceTwit.mainForm.menuItem14.Checked ? ceTwit.ReplyTable : ceTwit.mainForm.menuItem15.Checked ? ceTwit.DirectTable : ceTwit.dt; }
         }
 
         /// <summary>
@@ -146,14 +146,14 @@ namespace ceTwit_sp
         {
             if (ceTwit.avatars)
             {
-                int which = ceTwit.staticVar.timeline2.SelectedIndex;
+                int which = ceTwit.mainForm.timeline2.SelectedIndex;
                 // Rows marked "Error" have no avatar file, so the image is left unchanged.
                 if(shownTable.Rows[which]["screen_name"].ToString() == "Error")
                     return;
                 Image previous = pictureBox1.Image;
                 try
                 {
-                    if (ceTwit.staticVar.menuItem12.Checked)
+                    if (ceTwit.mainForm.menuItem12.Checked)
                     {
 
                         string fullimage = (string)ceTwit.dt.Rows[which]["image"];
@@ -164,14 +164,14 @@ namespace ceTwit_sp
                         pictureBox1.Image = new Bitmap(ceTwit.cacheDir + "\\avatars\\" +
                             ceTwit.dt.Rows[which]["screen_name"] + "-" + image);
                     }
-                    else if (ceTwit.staticVar.menuItem14.Checked)
+                    else if (ceTwit.mainForm.menuItem14.Checked)
                     {
                         string fullimage = (string)ceTwit.ReplyTable.Rows[which]["image"];
                         string image = fullimage.Substring(fullimage.LastIndexOf("/") + 1);
                         pictureBox1.Image = new Bitmap(ceTwit.cacheDir + "\\avatars\\" +
                             ceTwit.ReplyTable.Rows[which]["screen_name"] + "-" + image);
                     }
-                    else if (ceTwit.staticVar.menuItem15.Checked)
+                    else if (ceTwit.mainForm.menuItem15.Checked)
                     {
                         string fullimage = (string)ceTwit.DirectTable.Rows[which]["image"];
                         string image = fullimage.Substring(fullimage.LastIndexOf("/") + 1);
@@ -197,9 +197,9 @@ namespace ceTwit_sp
             // The lock is cleared and the timeline re-enabled before the main form is shown again,
             // mirroring the Enter key path.
             ceTwit.threadLock = false;
-            ceTwit.staticVar.timeline2.EnsureVisible(ceTwit.staticVar.timeline2.SelectedIndex);
-            ceTwit.staticVar.timeline2.Enabled = true;
-            ceTwit.staticVar.Show();
+            ceTwit.mainForm.timeline2.EnsureVisible(ceTwit.mainForm.timeline2.SelectedIndex);
+            ceTwit.mainForm.timeline2.Enabled = true;
+            ceTwit.mainForm.Show();
             this.Close();
         }
 
@@ -212,15 +212,15 @@ namespace ceTwit_sp
             if (e.KeyCode == Keys.Up)
             {
                 // Stops at the first item; Up on index 0 does nothing.
-                if (ceTwit.staticVar.timeline2.SelectedIndex > 0)
+                if (ceTwit.mainForm.timeline2.SelectedIndex > 0)
                 {
-                    ceTwit.staticVar.timeline2.SelectedIndex = ceTwit.staticVar.timeline2.SelectedIndex - 1;
-                    screenNameText.Text = ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].Substring(0, ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].IndexOf(":"));
-                    tweet.Text = ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].Substring(ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].IndexOf(":") + 1);
+                    ceTwit.mainForm.timeline2.SelectedIndex = ceTwit.mainForm.timeline2.SelectedIndex - 1;
+                    screenNameText.Text = ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].Substring(0, ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].IndexOf(":"));
+                    tweet.Text = ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].Substring(ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].IndexOf(":") + 1);
                     doPopupPic();
                     // Keeps the scroll bar in step with the selection so it shows the position in
                     // the list.
-                    vScrollBar1.Value = ceTwit.staticVar.timeline2.SelectedIndex;
+                    vScrollBar1.Value = ceTwit.mainForm.timeline2.SelectedIndex;
                     this.Focus();
                 }
 
@@ -228,21 +228,21 @@ namespace ceTwit_sp
             if (e.KeyCode == Keys.Down)
             {
                 // Stops at the last item; Down there does nothing.
-                if (ceTwit.staticVar.timeline2.SelectedIndex < ceTwit.staticVar.timeline2.Items.Count - 1)
+                if (ceTwit.mainForm.timeline2.SelectedIndex < ceTwit.mainForm.timeline2.Items.Count - 1)
                 {
-                    ceTwit.staticVar.timeline2.SelectedIndex = ceTwit.staticVar.timeline2.SelectedIndex + 1;
-                    screenNameText.Text = ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].Substring(0, ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].IndexOf(":"));
-                    tweet.Text = ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].Substring(ceTwit.tweetText[ceTwit.staticVar.timeline2.SelectedIndex].IndexOf(":") + 1);
+                    ceTwit.mainForm.timeline2.SelectedIndex = ceTwit.mainForm.timeline2.SelectedIndex + 1;
+                    screenNameText.Text = ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].Substring(0, ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].IndexOf(":"));
+                    tweet.Text = ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].Substring(ceTwit.tweetText[ceTwit.mainForm.timeline2.SelectedIndex].IndexOf(":") + 1);
                     doPopupPic();
-                    vScrollBar1.Value = ceTwit.staticVar.timeline2.SelectedIndex;
+                    vScrollBar1.Value = ceTwit.mainForm.timeline2.SelectedIndex;
                     this.Focus();
                 }
             }
             if (e.KeyCode == Keys.Return)
             {
                 ceTwit.threadLock = false;
-                ceTwit.staticVar.timeline2.Enabled = true;
-                ceTwit.staticVar.Show();
+                ceTwit.mainForm.timeline2.Enabled = true;
+                ceTwit.mainForm.Show();
                 this.Close();
             }
         }
@@ -328,11 +328,11 @@ namespace ceTwit_sp
         {
             if (!replyStatus.Visible)
             {
-                if (shownTable.Rows[ceTwit.staticVar.timeline2.SelectedIndex]["in_reply_to"].ToString() != "")
+                if (shownTable.Rows[ceTwit.mainForm.timeline2.SelectedIndex]["in_reply_to"].ToString() != "")
                 {
                     Cursor.Current = Cursors.WaitCursor;
                     replyStatus.Visible = true;
-                    replyStatus.Text = fetchSingleTweet(shownTable.Rows[ceTwit.staticVar.timeline2.SelectedIndex]["in_reply_to"].ToString());
+                    replyStatus.Text = fetchSingleTweet(shownTable.Rows[ceTwit.mainForm.timeline2.SelectedIndex]["in_reply_to"].ToString());
                     Cursor.Current = Cursors.Default;
                 }
                 else

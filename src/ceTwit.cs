@@ -67,7 +67,7 @@ namespace ceTwit_sp
         public static bool displayTimestamp=true;
         const int POWER_NAME = 1;
         public static string in_reply_to_status_id = "";
-        public static ceTwit staticVar = null;
+        public static ceTwit mainForm = null;
 
         public static string username = null;
         public static string password = null;
@@ -249,7 +249,7 @@ namespace ceTwit_sp
                 timelineChecks(Friends);
                 loadTimer.Enabled = true;
             }
-            staticVar = this;
+            mainForm = this;
             this.timeline2.ItemHeight = itemheight;
 		}
 		/// <summary>
@@ -276,12 +276,12 @@ namespace ceTwit_sp
      if (!threadLock) {
       threadLock=true;
       // The timer ticks on a worker thread: the shared tables are filled on the UI thread.
-      staticVar.Invoke(new EventHandler(delegate {
+      mainForm.Invoke(new EventHandler(delegate {
        fetch_timeline(URLDirect);
        fetch_timeline(URLReplies);
        fetch_timeline(URLFriend);
       }));
-      staticVar.Invoke(this.tickerDelegate1,new object[] { DateTime.Now.ToString()});
+      mainForm.Invoke(this.tickerDelegate1,new object[] { DateTime.Now.ToString()});
      }
     }
     private void SetLeftTicker(string s)
@@ -290,7 +290,7 @@ namespace ceTwit_sp
     }
 		private void menuItem3_Click(object sender, System.EventArgs e)
 		{
-            staticVar = this;
+            mainForm = this;
             Account tFac = new Account();
             tFac.Show();
 			
@@ -1025,7 +1025,7 @@ namespace ceTwit_sp
             char[] separatechar = {':'};
 			string[] stringsarray = null;
 			stringsarray = rowText.Split(separatechar);
-			staticVar = this;
+			mainForm = this;
 
             if (menuItem12.Checked)
             {
@@ -1053,7 +1053,7 @@ namespace ceTwit_sp
 			stringsarray = rowText.Split(separatechar);
 
 		    dUser=stringsarray[0];
-            staticVar = this;
+            mainForm = this;
 
 			status tFac = new status();
             tFac.statusLabel.Text = "Direct to " + dUser;
@@ -1238,7 +1238,7 @@ namespace ceTwit_sp
 
         private void menuItem24_Click(object sender, System.EventArgs e)
         {
-            staticVar = this;
+            mainForm = this;
             int index = timeline2.SelectedIndex;
             try
             {
@@ -1261,7 +1261,7 @@ namespace ceTwit_sp
 
         private void menuItem25_Click(object sender, System.EventArgs e)
         {
-            staticVar = this;
+            mainForm = this;
             int index = timeline2.SelectedIndex;
             try
             {
@@ -1316,7 +1316,7 @@ namespace ceTwit_sp
                 case Keys.Return:
                     if ((timeline2.SelectedIndex >= 0) && (timeline2.SelectedIndex <= timeline2.Items.Count))
                     {
-                        staticVar = this;
+                        mainForm = this;
                         Zoom FormZoom = new Zoom();
                         FormZoom.Show();
                     }
@@ -1328,7 +1328,7 @@ namespace ceTwit_sp
 
         private void menuItem29_Click(object sender, System.EventArgs e)
         {
-            staticVar = this;
+            mainForm = this;
             threadLock = true;
             status tFac = new status();
             tFac.statusLabel.Text = "Update your status";
@@ -1337,7 +1337,7 @@ namespace ceTwit_sp
 
         private void menuItem28_Click(object sender, System.EventArgs e)
         {
-            staticVar = this;
+            mainForm = this;
             threadLock = true;
             twitPic tFac = new twitPic();
             tFac.Show();
@@ -1660,7 +1660,7 @@ namespace ceTwit_sp
 
         private void menuLastComm_Click(object sender, System.EventArgs e)
         {
-            staticVar = this;
+            mainForm = this;
             LastComm tFac = new LastComm();
             tFac.Show();
         }
@@ -1673,7 +1673,7 @@ namespace ceTwit_sp
 
         private void menuItem13_Click(object sender, System.EventArgs e)
         {
-            staticVar = this;
+            mainForm = this;
             threadLock = true;
 
             pingfm tFac = new pingfm();
@@ -1687,7 +1687,7 @@ namespace ceTwit_sp
             int index = this.timeline2.SelectedIndex;
             if (index >= 0)
             {
-                staticVar = this;
+                mainForm = this;
                 status tFac = new status();
 
                 tFac.statusLabel.Text = "RT";

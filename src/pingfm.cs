@@ -138,7 +138,7 @@ public class pingfm : Form
         statusLabel.Text = "";
         ceTwit.dUser = "";
         ceTwit.threadLock = false;
-        ceTwit.staticVar.Show();
+        ceTwit.mainForm.Show();
         this.Close();
     }
 
@@ -147,7 +147,7 @@ public class pingfm : Form
 		statusLabel.Text = "";
 		ceTwit.dUser = "";
 		ceTwit.threadLock = false;
-        ceTwit.staticVar.Show();
+        ceTwit.mainForm.Show();
 		this.Close();
     }
 

@@ -125,7 +125,7 @@ public class status : Form
         ceTwit.in_reply_to_status_id = "";
         ceTwit.dUser = "";
         ceTwit.threadLock = false;
-        ceTwit.staticVar.Show();
+        ceTwit.mainForm.Show();
         this.Close();
     }
 

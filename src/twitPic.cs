@@ -160,7 +160,7 @@ public class twitPic : Form
     private void menuItem4_Click(object sender, EventArgs e)
     {
         ceTwit.threadLock = false;
-        ceTwit.staticVar.Show();
+        ceTwit.mainForm.Show();
         this.Close();
     }
 
