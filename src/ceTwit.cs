@@ -201,7 +201,7 @@ namespace ceTwit_sp
             
 			InitializeComponent();
             lit.Tick += new EventHandler(lit_Tick1);
-		    tickerDelegate1 = new TickerDelegate(SetLeftTicker);
+		    tickerDelegate1 = new TickerDelegate(enableRefreshTimer);
             this.timeline2.DrawItem += new OpenNETCF.Windows.Forms.DrawItemEventHandler(itemList_DrawItem);
             this.timeline2.DrawMode = OpenNETCF.Windows.Forms.DrawMode.OwnerDrawFixed;
            
@@ -284,7 +284,7 @@ namespace ceTwit_sp
       mainForm.Invoke(this.tickerDelegate1,new object[] { DateTime.Now.ToString()});
      }
     }
-    private void SetLeftTicker(string s)
+    private void enableRefreshTimer(string s)
     {
         refreshTimer.Enabled=true;
     }
