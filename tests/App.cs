@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -111,6 +112,20 @@ public static class App
         });
         Click(account, "menuItem1_Click");
         return account;
+    }
+
+    // Status > Twitpic: a blank picture of the given size, made in HOME as file, uploaded with the message.
+    public static twitPic UploadPicture(string file, int width, int height, string message)
+    {
+        using (var bitmap = new Bitmap(width, height))
+            bitmap.Save(Path.Combine(Home, file), System.Drawing.Imaging.ImageFormat.Png);
+        Click(Main, "menuItem28_Click");
+        Assert.True(ceTwit.threadLock);
+        twitPic form = Open<twitPic>();
+        Run(() => SetField(form, "picPath", Path.Combine(Home, file)));
+        Run(() => form.statusText.Text = message);
+        Click(form, "menuItem1_Click");
+        return form;
     }
 
     // What the stand-in holds, asked directly as the given user.

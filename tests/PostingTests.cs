@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -171,18 +170,10 @@ public class PostingTests
     [Fact]
     public void TwitpicUploadAppearsInTheTimelineWithItsLink()
     {
-        string picture = Path.Combine(App.Home, "picture.png");
-        using (var bitmap = new Bitmap(30, 20))
-            bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
-        App.Click(Main, "menuItem28_Click");
-        Assert.True(ceTwit.threadLock);
-        twitPic form = App.Open<twitPic>();
-        App.Run(() => App.SetField(form, "picPath", picture));
-        App.Run(() => form.statusText.Text = "my picture");
-        App.Click(form, "menuItem1_Click");
+        twitPic form = App.UploadPicture("picture.png", 30, 20, "my picture");
         Assert.True(App.Run(() => form.IsDisposed));
         Assert.False(ceTwit.threadLock);
-        Assert.Contains("POST https://twitpic.com/api/uploadAndPost username=alice message=my picture media=<" + new FileInfo(picture).Length + " bytes>", App.ServiceLog());
+        Assert.Contains("POST https://twitpic.com/api/uploadAndPost username=alice message=my picture media=<" + new FileInfo(Path.Combine(App.Home, "picture.png")).Length + " bytes>", App.ServiceLog());
         App.Refresh();
         Assert.Contains(App.Items(), t => Regex.IsMatch(t, @"^alice: my picture http://twitpic\.com/p\d+ \(web\)"));
     }

@@ -44,14 +44,7 @@ public class ZoomBrowserAndRefreshTests
     [Fact]
     public void ZoomShowsTheTwitpicThumbnail()
     {
-        string picture = Path.Combine(App.Home, "thumb.png");
-        using (var bitmap = new Bitmap(40, 30))
-            bitmap.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
-        App.Click(Main, "menuItem28_Click");
-        twitPic form = App.Open<twitPic>();
-        App.Run(() => App.SetField(form, "picPath", picture));
-        App.Run(() => form.statusText.Text = "thumb check");
-        App.Click(form, "menuItem1_Click");
+        App.UploadPicture("thumb.png", 40, 30, "thumb check");
 
         Zoom zoom = OpenZoom("alice: thumb check http://twitpic.com/");
         App.Click(zoom, "menuItem3_Click");
